@@ -28,6 +28,11 @@ namespace C1FileDeleter
                     Thread.Sleep(5000);
                 }
             }
+            if (!isDeleted)
+            {
+                Console.Error.WriteLine("Could not delete " + _file);
+                Environment.ExitCode = 1;
+            }
         }
 
         private static bool DeleteFile()

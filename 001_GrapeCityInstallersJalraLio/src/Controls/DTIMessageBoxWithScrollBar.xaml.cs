@@ -81,9 +81,8 @@ namespace GrapeCity.Installers.JalraLio.Controls
                     Button noButton = new Button();
                     noButton.HorizontalAlignment = HorizontalAlignment.Center;
                     noButton.Style = (Style)Application.Current.Resources["NoButtonStyle"];
-                    // No and Cancel share one handler, so ShowDialog returns false for both and
-                    // callers cannot tell them apart.
-                    noButton.Click += CancelButton1_Click;
+                    // No and Cancel both make ShowDialog return false; Result tells them apart.
+                    noButton.Click += NoButton_Click;
                     Grid.SetColumn(noButton, 1);
                     ButtonGrid.Children.Add(noButton);
                     break;
@@ -103,7 +102,7 @@ namespace GrapeCity.Installers.JalraLio.Controls
                     noButton1.Content = "NO";
                     noButton1.HorizontalAlignment = HorizontalAlignment.Center;
                     noButton1.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
-                    noButton1.Click += CancelButton1_Click;
+                    noButton1.Click += NoButton_Click;
                     Grid.SetColumn(noButton1, 1);
                     ButtonGrid.Children.Add(noButton1);
 
@@ -122,6 +121,13 @@ namespace GrapeCity.Installers.JalraLio.Controls
         /// </summary>
         private void CancelButton1_Click(object sender, RoutedEventArgs e)
         {
+            this.Result = MessageBoxResult.Cancel;
+            this.DialogResult = false;
+        }
+
+        private void NoButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.Result = MessageBoxResult.No;
             this.DialogResult = false;
         }
 
@@ -145,6 +151,12 @@ namespace GrapeCity.Installers.JalraLio.Controls
         }
 
         #region Properties
+
+        /// <summary>
+        /// No or Cancel once one of them is clicked, so a caller can tell the two false results
+        /// apart.
+        /// </summary>
+        public MessageBoxResult Result { get; private set; }
 
         /// <summary>
         /// Hides Window.Title so the text appears in the bold header TextBlock; the window caption

@@ -37,8 +37,8 @@ namespace GrapeCity.Installers.JalraLio.Controls
         {
             InitializeComponent();
             _dtiTileControls = new List<DTITileControl>();
-            Tiles = tiles;
             currentColumn = currentRow = maxColumns = maxRows = 0;
+            Tiles = tiles;
         }
 
         /// <summary>
@@ -59,10 +59,10 @@ namespace GrapeCity.Installers.JalraLio.Controls
             InitializeComponent();
             this.Rows = maxRows;
             this.Columns = maxColumns;
-            this.Tiles = tiles;
             // The tile list comes straight from the caller, and the parameters rather than the
             // fields are zeroed, so the layout set above survives.
             maxRows = maxColumns = this.currentColumn = currentRow = 0;
+            this.Tiles = tiles;
         }
 
         #endregion

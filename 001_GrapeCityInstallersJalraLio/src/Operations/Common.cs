@@ -79,8 +79,11 @@ namespace GrapeCity.Installers.JalraLio.Operations {
             Global.AddToLog(GetResourceString("CPUGetMsgLog"), "", null);
             int cpusstr = 1;
             try {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Processor");
-                cpusstr = searcher.Get().Count;
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Processor")) {
+                    using (ManagementObjectCollection processors = searcher.Get()) {
+                        cpusstr = processors.Count;
+                    }
+                }
             }
             catch (Exception ex) {
                 Global.AddToLog(GetResourceString("CPUGetErrorMsgLog"), "", null);
@@ -294,9 +297,10 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                                 IEnumerable<XElement> prdelements = from p in x.Root.Descendants("Products") where p.Attribute("Version").Value == productVersion select p;
                                 // The chosen element becomes the root of a new document, so
                                 // callers search Root.Descendants("Product") inside one version
-                                // only.
+                                // only. With no such element First throws, and the catch tries the
+                                // embedded list.
                                 XDocument xproducts = new XDocument();
-                                xproducts.Add(prdelements.FirstOrDefault());
+                                xproducts.Add(prdelements.First());
 
                                 Global.ProductXml = xproducts;
                                 Global.AddToXmlLog("Getting ProductList from server", "true");
@@ -319,7 +323,7 @@ namespace GrapeCity.Installers.JalraLio.Operations {
 
         /// <summary>
         /// Applies the same version filter as the online path. It returns false when the stream is
-        /// null or the XML cannot be read.
+        /// null, the XML cannot be read or it has no Products element for this version.
         /// </summary>
         static bool GetProductXmlFromResource(Stream ms) {
             if (ms != null) {
@@ -328,7 +332,7 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                     string productVersion = $"{ver.Major}.{ver.Minor}.{ver.Build}";
                     IEnumerable<XElement> prdelements = from p in XDocument.Load(new StreamReader(ms)).Root.Descendants("Products") where p.Attribute("Version").Value == productVersion select p;
                     XDocument xproducts = new XDocument();
-                    xproducts.Add(prdelements.FirstOrDefault());
+                    xproducts.Add(prdelements.First());
 
                     Global.ProductXml = xproducts;
                     Global.AddToXmlLog("Getting Products xml from resource", "true");
@@ -338,6 +342,9 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                     Global.AddToXmlLog("Getting Products xml from resource", "false");
                     Global.AddToXmlLog("Exception", ex.Message);
                     return false;
+                }
+                finally {
+                    ms.Dispose();
                 }
             }
             Global.AddToXmlLog(GetResourceString("ErrorLog"), GetResourceString("PrdXmlErrorLog"));
@@ -585,7 +592,7 @@ namespace GrapeCity.Installers.JalraLio.Operations {
             Mutex mutex = null;
             bool locked = false;
             try {
-                mutex = Mutex.OpenExisting(@"Global\_MSIExecute", MutexRights.Synchronize);
+                mutex = Mutex.OpenExisting(@"Global\_MSIExecute", MutexRights.Synchronize | MutexRights.Modify);
                 locked = mutex.WaitOne(5000, false);
             }
 
@@ -602,6 +609,7 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                 if ((mutex != null) & locked) {
                     mutex.ReleaseMutex();
                 }
+                mutex?.Dispose();
             }
 
             Global.AddToXmlLog("No MSI Running", locked.ToString());
