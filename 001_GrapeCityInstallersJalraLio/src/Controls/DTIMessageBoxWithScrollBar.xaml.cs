@@ -62,7 +62,7 @@ namespace GrapeCity.Installers.JalraLio.Controls
                     cancelButton.Content = "Cancel";
                     cancelButton.HorizontalAlignment = HorizontalAlignment.Center;
                     cancelButton.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
-                    cancelButton.Click += CancelButton1_Click;
+                    cancelButton.Click += CancelButton_Click;
                     Grid.SetColumn(cancelButton, 1);
                     ButtonGrid.Children.Add(cancelButton);
                     break;
@@ -110,7 +110,7 @@ namespace GrapeCity.Installers.JalraLio.Controls
                     cancelButton1.Content = "Cancel";
                     cancelButton1.HorizontalAlignment = HorizontalAlignment.Center;
                     cancelButton1.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
-                    cancelButton1.Click += CancelButton1_Click;
+                    cancelButton1.Click += CancelButton_Click;
                     Grid.SetColumn(cancelButton1, 2);
                     ButtonGrid.Children.Add(cancelButton1);
                     break;
@@ -119,7 +119,7 @@ namespace GrapeCity.Installers.JalraLio.Controls
         /// <summary>
         /// Setting DialogResult closes a window shown with ShowDialog and becomes its return value.
         /// </summary>
-        private void CancelButton1_Click(object sender, RoutedEventArgs e)
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             this.Result = MessageBoxResult.Cancel;
             this.DialogResult = false;
