@@ -77,11 +77,11 @@ namespace GrapeCity.Installers.JalraLio.Operations {
         /// </summary>
         internal static int GetCpus() {
             Global.AddToLog(GetResourceString("CPUGetMsgLog"), "", null);
-            int cpusstr = 1;
+            int cpus = 1;
             try {
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("Select * from Win32_Processor")) {
                     using (ManagementObjectCollection processors = searcher.Get()) {
-                        cpusstr = processors.Count;
+                        cpus = processors.Count;
                     }
                 }
             }
@@ -90,7 +90,7 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                 Global.AddToLog(GetResourceString("ErrorLog"), ex.Message);
             }
 
-            return cpusstr;
+            return cpus;
         }
 
 
@@ -100,8 +100,8 @@ namespace GrapeCity.Installers.JalraLio.Operations {
         /// </summary>
         internal static bool ShowYesNo(string txt, string msg, bool hidescroll, string addedmsg = "") {
             Global.AddToLog(GetResourceString(txt), GetResourceString(msg));
-            DtiMessageBoxWithScrollBar App = new DtiMessageBoxWithScrollBar(GetResourceString(txt), GetResourceString(msg) + Environment.NewLine + addedmsg, MessageBoxButton.YesNo, hidescroll);
-            return (App.ShowDialog().Value);
+            DtiMessageBoxWithScrollBar messageBox = new DtiMessageBoxWithScrollBar(GetResourceString(txt), GetResourceString(msg) + Environment.NewLine + addedmsg, MessageBoxButton.YesNo, hidescroll);
+            return messageBox.ShowDialog().Value;
         }
 
         /// <summary>
@@ -255,8 +255,8 @@ namespace GrapeCity.Installers.JalraLio.Operations {
         /// Shuts the application down only when close is set and the dialog returns true.
         /// </summary>
         internal static void ShowOk(string txt, string msg, bool hidescroll, string addedmsg = "", bool close = false, bool error = false) {
-            DtiMessageBoxWithScrollBar App = new DtiMessageBoxWithScrollBar(GetResourceString(txt), GetResourceString(msg) + Environment.NewLine + addedmsg, MessageBoxButton.OK, hidescroll, error);
-            if (App.ShowDialog().Value && close) {
+            DtiMessageBoxWithScrollBar messageBox = new DtiMessageBoxWithScrollBar(GetResourceString(txt), GetResourceString(msg) + Environment.NewLine + addedmsg, MessageBoxButton.OK, hidescroll, error);
+            if (messageBox.ShowDialog().Value && close) {
                 Global.ShutdownApp(false);
             }
         }
@@ -414,7 +414,7 @@ namespace GrapeCity.Installers.JalraLio.Operations {
             SolidColorBrush blurbcolor = new SolidColorBrush(Colors.Red);
             IEnumerable<XElement> products = Global.ProductXml.Root.Descendants("Product");
             BitmapImage backgroundimage = null;
-            string ControlPanelEntry = string.Empty;
+            string blurb = string.Empty;
 
             if (products != null && products.Count() > 0) {
                 foreach (XElement prd in products) {
@@ -422,11 +422,11 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                     if (Global.ProductsXcluded.Contains(prd.Attribute("slntdsplynm").Value)) {
                         continue;
                     }
-                    ControlPanelEntry = string.Empty;
+                    blurb = string.Empty;
                     IEnumerable<XElement> conditions = prd.Descendants("InstallCondition");
                     IEnumerable<XElement> blurbtags = prd.Descendants("Blurb");
-                    DtiTileControl pb = null;
-                    // A tile is created for each InstallCondition, but pb is overwritten each
+                    DtiTileControl tile = null;
+                    // A tile is created for each InstallCondition, but tile is overwritten each
                     // time. Only the result of the last condition is kept for the tile.
                     if (conditions != null && conditions.Count() > 0) {
                         foreach (XElement cond in conditions) {
@@ -448,8 +448,8 @@ namespace GrapeCity.Installers.JalraLio.Operations {
 
                                 string titlestring = prd.Attribute("displnm").Value;
                                 string cntrlnm = prd.Attribute("ControlPanelEntry").Value.ToLower();
-                                pb = new DtiTileControl("", 1, titlestring, blurbcolor, backgroundimage, "", "");
-                                pb.ProductTitleString = titlestring;
+                                tile = new DtiTileControl("", 1, titlestring, blurbcolor, backgroundimage, "", "");
+                                tile.ProductTitleString = titlestring;
                                 // Installed products are matched to ControlPanelEntry
                                 // case-insensitively, and the first match decides the tile state.
                                 IEnumerable<GrapeCityProduct> installedPrds = Global.GCInstalledPrds.Where(gcp => gcp.DisplayName.ToLower() == cntrlnm);
@@ -457,23 +457,23 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                                     GrapeCityProduct gcprd = installedPrds.FirstOrDefault();
                                     // new Version throws on a value that is not a version string.
                                     // No catch is present, so the exception leaves PopulateTiles.
-                                    Version ver1 = new Version(gcprd.DisplayVersion);
-                                    Version ver2 = new Version(prd.Attribute("version").Value);
+                                    Version installedVersion = new Version(gcprd.DisplayVersion);
+                                    Version listedVersion = new Version(prd.Attribute("version").Value);
                                     // Only a strictly lower installed version counts as older. An
                                     // equal or newer installed version marks the tile Installed.
                                     // For example, 1.2.0 installed against 1.3.0 gives
                                     // OlderVersion, and 1.3.0 against 1.3.0 gives Installed.
-                                    if (ver1 < ver2) {
-                                        pb.TileType = TileTypeEnum.OlderVersion;
-                                        pb.ExistingControlReg = gcprd.RegKey;
+                                    if (installedVersion < listedVersion) {
+                                        tile.TileType = TileTypeEnum.OlderVersion;
+                                        tile.ExistingControlReg = gcprd.RegKey;
                                         Global.AddToXmlLog(prd.Attribute("displnm").Value, "Older version installed");
                                     }
                                     else {
-                                        pb.TileType = TileTypeEnum.Installed;
+                                        tile.TileType = TileTypeEnum.Installed;
                                         Global.AddToXmlLog(prd.Attribute("displnm").Value + " " + prd.Attribute("version"), "Cannot be installed as this version is already installed");
                                     }
 
-                                    pb.ExistingControlReg = gcprd.RegKey;
+                                    tile.ExistingControlReg = gcprd.RegKey;
                                 }
                             }
                             else {
@@ -490,10 +490,10 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                                 }
 
                                 string titlestring = prd.Attribute("displnm").Value;
-                                pb = new DtiTileControl("", 1, titlestring, blurbcolor, backgroundimage, "", "");
-                                pb.MissingPrerequisitesString = reason;
-                                pb.TileType = TileTypeEnum.MissingPrerequisites;
-                                pb.ProductTitleString = titlestring;
+                                tile = new DtiTileControl("", 1, titlestring, blurbcolor, backgroundimage, "", "");
+                                tile.MissingPrerequisitesString = reason;
+                                tile.TileType = TileTypeEnum.MissingPrerequisites;
+                                tile.ProductTitleString = titlestring;
                             }
                         }
                     }
@@ -513,38 +513,37 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                         string cntrlnm = prd.Attribute("ControlPanelEntry").Value.ToLower();
                         // Products without install conditions create the tile with 0 instead of 1
                         // as the second argument.
-                        pb = new DtiTileControl("", 0, titlestring, blurbcolor, backgroundimage, "", "");
-                        pb.ProductTitleString = titlestring;
+                        tile = new DtiTileControl("", 0, titlestring, blurbcolor, backgroundimage, "", "");
+                        tile.ProductTitleString = titlestring;
                         IEnumerable<GrapeCityProduct> installedPrds = Global.GCInstalledPrds.Where(gcp => gcp.DisplayName.ToLower() == cntrlnm);
                         if (installedPrds != null && installedPrds.Count() > 0) {
                             GrapeCityProduct gcprd = installedPrds.FirstOrDefault();
-                            Version ver1 = new Version(gcprd.DisplayVersion);
-                            Version ver2 = new Version(prd.Attribute("version").Value);
-                            if (ver1 < ver2) {
+                            Version installedVersion = new Version(gcprd.DisplayVersion);
+                            Version listedVersion = new Version(prd.Attribute("version").Value);
+                            if (installedVersion < listedVersion) {
                                 Global.AddToXmlLog(prd.Attribute("displnm").Value, "Older version is installed");
-                                pb.TileType = TileTypeEnum.OlderVersion;
+                                tile.TileType = TileTypeEnum.OlderVersion;
                             }
                             else {
                                 Global.AddToXmlLog(prd.Attribute("displnm").Value, "Cannot be installed as this version is already installed");
-                                pb.TileType = TileTypeEnum.Installed;
+                                tile.TileType = TileTypeEnum.Installed;
                             }
 
-                            pb.ExistingControlReg = gcprd.RegKey;
+                            tile.ExistingControlReg = gcprd.RegKey;
                         }
                     }
 
                     if (blurbtags != null && blurbtags.Count() > 0) {
-                        // Despite its name, ControlPanelEntry holds the first Blurb text here. It
-                        // is reset to empty for each product, so a product without a Blurb gets an
-                        // empty description.
-                        ControlPanelEntry = blurbtags.FirstOrDefault().Value;
+                        // blurb holds the first Blurb text. It is reset to empty for each product,
+                        // so a product without a Blurb gets an empty description.
+                        blurb = blurbtags.FirstOrDefault().Value;
                     }
 
                     // Line breaks are removed after expansion, so the description ends up as one
                     // line.
-                    pb.Description = GetExpansionWithTrim(ControlPanelEntry).Replace("\n", string.Empty).Replace("\r", string.Empty);
-                    pb.Selected = false;
-                    Global.TileProductList.Add(pb);
+                    tile.Description = GetExpansionWithTrim(blurb).Replace("\n", string.Empty).Replace("\r", string.Empty);
+                    tile.Selected = false;
+                    Global.TileProductList.Add(tile);
                 }
 
                 return true;
@@ -561,11 +560,11 @@ namespace GrapeCity.Installers.JalraLio.Operations {
         /// </summary>
         internal static string GetExpansionWithTrim(string source) {
             if (source.IndexOf('\n') > -1) {
-                string[] separators = source.Split('\n');
+                string[] lines = source.Split('\n');
                 StringBuilder desc = new StringBuilder();
 
-                foreach (string str in separators) {
-                    StringBuilder builder = new StringBuilder(str.Trim());
+                foreach (string line in lines) {
+                    StringBuilder builder = new StringBuilder(line.Trim());
                     for (int i = 0; i < builder.Length; i++) {
                         if (builder[i] != '_') {
                             break;
@@ -622,12 +621,12 @@ namespace GrapeCity.Installers.JalraLio.Operations {
         /// </summary>
         internal static bool IsvsClosed() {
             bool closed = false;
-            Process[] processCollection = Process.GetProcessesByName("devenv");
-            Process[] processCollection1 = Process.GetProcessesByName("VCSExpress");
-            Process[] processCollection2 = Process.GetProcessesByName("VBExpress");
-            Process[] processCollection3 = Process.GetProcessesByName("WDExpress");
-            Process[] processCollection4 = Process.GetProcessesByName("VWDExpress");
-            if (processCollection.Length == 0 && processCollection1.Length == 0 && processCollection2.Length == 0 && processCollection3.Length == 0 && processCollection4.Length == 0) {
+            Process[] devenvProcesses = Process.GetProcessesByName("devenv");
+            Process[] vcsExpressProcesses = Process.GetProcessesByName("VCSExpress");
+            Process[] vbExpressProcesses = Process.GetProcessesByName("VBExpress");
+            Process[] wdExpressProcesses = Process.GetProcessesByName("WDExpress");
+            Process[] vwdExpressProcesses = Process.GetProcessesByName("VWDExpress");
+            if (devenvProcesses.Length == 0 && vcsExpressProcesses.Length == 0 && vbExpressProcesses.Length == 0 && wdExpressProcesses.Length == 0 && vwdExpressProcesses.Length == 0) {
                 closed = true;
             }
 
