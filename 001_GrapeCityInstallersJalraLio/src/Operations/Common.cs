@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -121,8 +120,8 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                 request.Proxy = wp;
             }
 
-            // A timeout of -1 means the request waits with no limit.
-            request.Timeout = -1;
+            // Timeout.Infinite means the request waits with no limit.
+            request.Timeout = Timeout.Infinite;
             request.KeepAlive = true;
             request.Method = "HEAD";
 
@@ -161,7 +160,7 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                     request.Proxy = wp;
                 }
 
-                request.Timeout = -1;
+                request.Timeout = Timeout.Infinite;
                 request.KeepAlive = true;
                 request.Method = "HEAD";
 
@@ -205,7 +204,7 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                     // cannot be reused.
                     request = (HttpWebRequest)WebRequest.Create(internetcheck);
                     request.Proxy = wp;
-                    request.Timeout = -1;
+                    request.Timeout = Timeout.Infinite;
                     request.KeepAlive = true;
                     request.Method = "HEAD";
 
@@ -430,7 +429,6 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                     // time. Only the result of the last condition is kept for the tile.
                     if (conditions != null && conditions.Count() > 0) {
                         foreach (XElement cond in conditions) {
-                            DataTable tb = new DataTable();
                             string condition = cond.Value;
                             string reason = "";
                             if (CheckConditions.Check(condition, out reason)) {
@@ -604,8 +602,7 @@ namespace GrapeCity.Installers.JalraLio.Operations {
                 locked = true;
             }
             finally {
-                // The non-short-circuit & is harmless here because both operands are plain bools.
-                if ((mutex != null) & locked) {
+                if (mutex != null && locked) {
                     mutex.ReleaseMutex();
                 }
                 mutex?.Dispose();
