@@ -41,17 +41,13 @@ namespace GrapeCity.Installers.JalraLio.Controls
             Tiles = tiles;
         }
 
-        /// <summary>
-        /// The last line assigns the parameters, not the fields, so Rows and Columns set above are
-        /// kept.
-        /// </summary>
         public DTITileContainerControl(int maxRows, int maxColumns)
         {
             InitializeComponent();
             this._dtiTileControls = new List<DTITileControl>();
             this.Rows = maxRows;
             this.Columns = maxColumns;
-            maxRows = maxColumns = this.currentColumn = currentRow = 0;
+            this.currentColumn = currentRow = 0;
         }
 
         public DTITileContainerControl(int maxRows, int maxColumns, List<DTITileControl> tiles)
@@ -59,9 +55,8 @@ namespace GrapeCity.Installers.JalraLio.Controls
             InitializeComponent();
             this.Rows = maxRows;
             this.Columns = maxColumns;
-            // The tile list comes straight from the caller, and the parameters rather than the
-            // fields are zeroed, so the layout set above survives.
-            maxRows = maxColumns = this.currentColumn = currentRow = 0;
+            // The tile list comes straight from the caller.
+            this.currentColumn = currentRow = 0;
             this.Tiles = tiles;
         }
 
