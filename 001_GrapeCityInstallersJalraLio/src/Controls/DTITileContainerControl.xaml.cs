@@ -55,8 +55,8 @@ namespace GrapeCity.Installers.JalraLio.Controls
             InitializeComponent();
             this.Rows = maxRows;
             this.Columns = maxColumns;
-            // The tile list comes straight from the caller.
             this.currentColumn = currentRow = 0;
+            // The tile list comes straight from the caller.
             this.Tiles = tiles;
         }
 
